@@ -230,12 +230,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cAufl_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cAufl.Text;
-
 			try
 			{
-				nAufl = Convert.ToUInt32(sErr);
+				nAufl = Convert.ToUInt32(cAufl.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -259,12 +256,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cGesAufl_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cGesAufl.Text;
-
 			try
 			{
-				nGesAufl = Convert.ToUInt32(sErr);
+				nGesAufl = Convert.ToUInt32(cGesAufl.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -288,12 +282,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cTorzeit_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cTorzeit.Text;
-
 			try
 			{
-				nTorzeit = Convert.ToUInt16(sErr);
+				nTorzeit = Convert.ToUInt16(cTorzeit.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -376,12 +367,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cZaehneDrehk_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cZaehneDrehk.Text;
-
 			try
 			{
-				nZaehneDrehk = Convert.ToUInt16(sErr);
+				nZaehneDrehk = Convert.ToUInt16(cZaehneDrehk.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -405,12 +393,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cZaehneCod_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cZaehneCod.Text;
-
 			try
 			{
-				nZaehneCodierer = Convert.ToUInt16(sErr);
+				nZaehneCodierer = Convert.ToUInt16(cZaehneCod.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -434,12 +419,9 @@ namespace PsCrc
 		// ganz schonmal der erste Check auf Text in der Textbox
 		private void cAuflDrehk_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cAuflDrehk.Text;
-
 			try
 			{
-				nAuflDrehk = Convert.ToUInt32(sErr);
+				nAuflDrehk = Convert.ToUInt32(cAuflDrehk.Text);
 			}
 			catch (ArgumentNullException)
 			{
@@ -462,12 +444,9 @@ namespace PsCrc
 
 		private void cPosAuflGeschw_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string sErr;
-			sErr = cPosAuflGeschw.Text;
-
 			try
 			{
-				nPosAuflGeschw = Convert.ToUInt32(sErr);
+				nPosAuflGeschw = Convert.ToUInt32(cPosAuflGeschw.Text);
 			}
 			catch (ArgumentNullException)
 			{
