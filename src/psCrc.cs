@@ -54,7 +54,7 @@ namespace PsCrc
 
 		// CRC16 berechnen
 		// prof. safety implementation guide PNO-Order no. 2.392
-		private ushort calc_crc(ushort crc, byte bit)
+		private ushort calc_crc(ushort crc, byte data)
 		{
 			byte dat1, dat2;   // [0..1]
 
@@ -65,7 +65,7 @@ namespace PsCrc
 				else
 					dat1 = 0;
 
-				if ((bit & 0x80) > 0)
+				if ((data & 0x80) > 0)
 					dat2 = 1;
 				else
 					dat2 = 0;
@@ -75,7 +75,7 @@ namespace PsCrc
 				else
 					crc = (ushort)(crc << 1);
 
-				bit = (byte)(bit << 1);
+				data = (byte)(data << 1);
 			}
 
 			return crc;
@@ -84,15 +84,15 @@ namespace PsCrc
 		private void button1_Click(object sender, RoutedEventArgs e)
 		{
 			uint nIndex = 0;
-			uint x;
-			byte Byte;
+			uint nLength;
+			byte nFirstByte;
 
-			Byte = (byte)cCodeSequence.SelectedIndex;
+			nFirstByte = (byte)cCodeSequence.SelectedIndex;
 
 			if (!fSlewRing)
-				Byte += (byte)(cSkalierung.SelectedIndex * 8);
+				nFirstByte += (byte)(cSkalierung.SelectedIndex * 8);
 
-		    tArray[nIndex++] = Byte;
+		    tArray[nIndex++] = nFirstByte;
 
 		    if (!fSlewRing)
 		    {
@@ -171,12 +171,12 @@ namespace PsCrc
 		        }
 		    }
 
-		    x = nIndex;
+		    nLength = nIndex;
 
 			//Profisafe-CRC-Summe = 0xFFFF
 			usCRCSumme = 0xFFFF;
 
-		    for (nIndex = 0; nIndex < x; nIndex++)
+		    for (nIndex = 0; nIndex < nLength; nIndex++)
 		    {
 		        usCRCSumme = calc_crc(usCRCSumme, tArray[nIndex]);
 		    }
