@@ -26,7 +26,7 @@ namespace PsCrc
 		private uint nPosAuflGeschw;
 		private ushort nTorzeit;				//Torzeit
 		private ushort nZaehneDrehk;			// Anzahl Zaehne Schwenklager
-		private ushort nZaehneCodierer;			// Anzahl Zaehne Zahnwheel
+		private ushort nZaehneCodierer;			// Anzahl Zaehne Zahnrad
 		private bool fProfinet;
 		private bool fSlewRing;
 
